@@ -1,0 +1,9 @@
+namespace Lua
+{
+    /// <summary>
+    /// Declares no members and holds no state.
+    /// </summary>
+    internal class LuaDebugger
+    {
+    }
+}
