@@ -136,5 +136,21 @@ namespace Lua.Tests
             Assert.Equal("worldhello ", editor.Text);
             Assert.Equal(11, editor.CurrentPosition);
         }
+
+        [Fact]
+        public void OnlyBlockOpenersIndentTheNextLine()
+        {
+            var indents = new[]
+            {
+                ("while x do", "  "), ("if x then", "  "), ("function f()", "  "), ("function(a)", "  "), ("  else", "    "),
+                ("\tfunction g()", "  "), ("local function f()", ""), ("x = 1", ""), ("  print(done)", "  "),
+            };
+            foreach (var (line, indent) in indents)
+            {
+                var editor = new Editor();
+                editor.Type(line + "\n");
+                Assert.Equal(line + "\r\n" + indent, editor.Text);
+            }
+        }
     }
 }
