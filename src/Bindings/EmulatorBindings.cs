@@ -61,7 +61,7 @@ namespace Lua.Bindings
         public static uint Get32(string domainName, long address, bool raw = true)
         {
             MemoryInterface memoryInterface = MemoryDomains.GetInterface(domainName);
-            Checks.MemoryInterfaceAccessCheck(memoryInterface, domainName, address, (int)address + 4, nameof(Get32));
+            Checks.MemoryInterfaceAccessCheck(memoryInterface, domainName, address, 4, nameof(Get32));
             // BitConverter uses machine byte order, which is little-endian on x86 and x64. Bytes
             // 01 00 00 00 give 1.
             return BitConverter.ToUInt32(memoryInterface.PeekBytes(address, address + 4, raw), 0);
@@ -72,7 +72,7 @@ namespace Lua.Bindings
         public static ulong Get64(string domainName, long address, bool raw = true)
         {
             MemoryInterface memoryInterface = MemoryDomains.GetInterface(domainName);
-            Checks.MemoryInterfaceAccessCheck(memoryInterface, domainName, address, (int)address + 8, nameof(Get64));
+            Checks.MemoryInterfaceAccessCheck(memoryInterface, domainName, address, 8, nameof(Get64));
             return BitConverter.ToUInt64(memoryInterface.PeekBytes(address, address + 8, raw), 0);
         }
 

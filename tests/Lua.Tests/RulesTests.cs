@@ -38,5 +38,18 @@ namespace Lua.Tests
             Assert.Throws<ScriptRuntimeException>(() => EmulatorBindings.CompareBytes(new byte[0], null));
             Assert.False(EmulatorBindings.BytesAreEqual(null, null));
         }
+
+        [Fact]
+        public void GetReadsFromTheUpperHalfOfADomainButNotPastItsEnd()
+        {
+            var ram = Plugin.Start();
+            ram[200] = 1;
+            ram[255] = 2;
+            Plugin.Run("assert(Emulator.Get32('RAM', 200) == 1) assert(Emulator.Get64('RAM', 248) == 0x0200000000000000)");
+
+            var error = Assert.ThrowsAny<InterpreterException>(() => Plugin.Run("Emulator.Get32('RAM', 253)"));
+            Assert.Contains("out-of-bounds address range 253-257", error.Message);
+            Assert.ThrowsAny<InterpreterException>(() => Plugin.Run("Emulator.Get64('RAM', 249)"));
+        }
     }
 }
