@@ -252,6 +252,8 @@ namespace ScintillaNET
                     return;
                 }
             }
+            if (m.Msg == WM_CHAR && m.WParam.ToInt32() == '\r')
+                return; // Enter was handled at its key-down
             base.WndProc(ref m);
             if (m.Msg == WM_CHAR && m.WParam.ToInt32() >= ' ' && m.WParam.ToInt32() != 127)
                 CharAdded?.Invoke(this, new CharAddedEventArgs(m.WParam.ToInt32()));

@@ -14,15 +14,14 @@ namespace Lua.Tests
         {
             public void Type(string keys)
             {
-                foreach (char key in keys)
+                foreach (char key in keys.Replace('\n', '\r'))
                 {
-                    var message = key == '\n' ? Key(Keys.Enter) : key == '\t' ? Key(Keys.Tab) : key == '\x1b' ? Key(Keys.Escape)
-                        : Message.Create(Handle, 0x0102, (IntPtr)key, IntPtr.Zero);
-                    WndProc(ref message);
+                    var keyDown = Message.Create(Handle, 0x0100, (IntPtr)(key == '\r' ? Keys.Enter : key == '\t' ? Keys.Tab : key == '\x1b' ? Keys.Escape : Keys.None), IntPtr.Zero);
+                    var character = Message.Create(Handle, 0x0102, (IntPtr)key, IntPtr.Zero);
+                    WndProc(ref keyDown);
+                    WndProc(ref character);
                 }
             }
-
-            private Message Key(Keys key) => Message.Create(Handle, 0x0100, (IntPtr)(int)key, IntPtr.Zero);
 
             public void Menu(string item, bool cancel = false)
             {
@@ -37,7 +36,9 @@ namespace Lua.Tests
             Plugin.Start();
             var form = new LuaDocumentationForm();
             form.AddDocumentation();
-            form.AddDocumentation("Emulator", LuaManager.EmulatorOnlyBindings);
+            // A separate method: LunarBind's types resolve only once Plugin.Start has run Lua.dll's loader.
+            Action addEmulator = () => form.AddDocumentation("Emulator", LuaManager.EmulatorOnlyBindings);
+            addEmulator();
             var tv = (TreeView)form.Controls["tv"];
             TreeNode Node(params string[] path)
             {
