@@ -137,5 +137,13 @@ namespace Lua.Tests
             Assert.Equal(42, RtcCore.Intensity);
             Assert.Equal(42, S.GET<GlitchHarvesterIntensityForm>().multiTB_Intensity.Value);
         }
+
+        [Fact]
+        public void LunarBindIsLoadedFromLuaDll()
+        {
+            var lunarBind = typeof(LunarBind.ScriptBindings).Assembly;
+            Assert.Equal("LunarBindNetFramework", lunarBind.GetName().Name);
+            Assert.Equal("", lunarBind.Location);
+        }
     }
 }
