@@ -80,7 +80,7 @@ namespace Lua
         }
 
         /// <summary>
-        /// The single-address form accepts an address equal to Size.
+        /// The single-address form accepts addresses 0 to Size - 1.
         /// </summary>
         public static void MemoryInterfaceAccessCheck(MemoryInterface mi,
             string miName,
@@ -93,7 +93,7 @@ namespace Lua
                     callerName,
                     Checks.CreateMessageString(callerName, "Memory Domain [" + miName + "] does not exist."));
 
-            if (addr < 0 || addr > mi.Size)
+            if (addr < 0 || addr >= mi.Size)
                 throw ScriptRuntimeException.BadArgument(1,
                     callerName,
                     Checks.CreateMessageString(callerName,

@@ -114,7 +114,7 @@ namespace Lua.UI
         /// </summary>
         private void MergeAndSortAutocomplete()
         {
-            List<string> stringList = string.Join(" ", _internalAutoCompleteString, _externalAutoCompleteString).Split(' ').ToList();
+            List<string> stringList = string.Join(" ", _internalAutoCompleteString, _externalAutoCompleteString).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             stringList.Sort();
             BakedAutocompleteString = string.Join(" ", stringList);
         }
@@ -322,12 +322,15 @@ namespace Lua.UI
                     if (typedWord == "end" || typedWord == "else" || typedWord == "elseif")
                     {
                         BeginUndoAction();
-                        int displacement = currentPos;
                         string linestring = LeadingSpaces(Lines[currentline - 1]); //this is the string we are going to set to
+                        // The caret keeps its place in the word: it moves by the change from the
+                        // line's own indentation to the previous line's, less the level removed below.
+                        string typedLine = Lines[currentline];
+                        int displacement = currentPos - (typedLine.Length - typedLine.TrimStart().Length) + linestring.Length;
 
                         // After a block opener the new word stays level with it. Otherwise one
-                        // level is removed. Example: under "    x = 1", typing "end" gives "  end"
-                        // and moves the caret back by 2.
+                        // level is removed. Example: under "    x = 1", typing "end" gives "  end",
+                        // and a caret after "end" stays after it.
                         if (!LineIsNewScope(currentline - 1))
                         {
                             if (linestring.Length >= TAB_STRING.Length)
@@ -410,7 +413,7 @@ namespace Lua.UI
         /// <summary>
         /// Three cases. An empty current line is replaced by dat. A whitespace-only line keeps its
         /// indentation and has dat appended. Otherwise dat goes on a new line below, with the
-        /// current line's indentation. In every case the caret moves dat.Length past where it was.
+        /// current line's indentation. In every case the caret ends after the inserted text.
         /// </summary>
         public void InsertInto(string dat)
         {
@@ -439,7 +442,7 @@ namespace Lua.UI
             {
                 list[ln] = list[ln] += dat;
                 LinesNew = list.ToArray();
-                CurrentPosition = pos + len;
+                CurrentPosition = LinesBase[ln].Position + list[ln].Length;
                 SelectionStart = CurrentPosition;
                 SelectionEnd = CurrentPosition;
             }
@@ -448,7 +451,7 @@ namespace Lua.UI
                 var ls = LeadingSpaces(list[ln]);
                 list.Insert(ln + 1, ls + dat);
                 LinesNew = list.ToArray();
-                CurrentPosition = pos + len;
+                CurrentPosition = LinesBase[ln + 1].Position + list[ln + 1].Length;
                 SelectionStart = CurrentPosition;
                 SelectionEnd = CurrentPosition;
             }
@@ -535,9 +538,11 @@ namespace Lua.UI
 
             // Non-text clipboard content pastes as an empty string.
             var txt = Clipboard.ContainsText() ? Clipboard.GetText() : "";
-            // The caret target is computed before the insert moves positions.
-            var ins = CurrentPosition + txt.Length;
+            // The caret target is computed before the insert moves positions. A selection is
+            // replaced by the pasted text.
+            var ins = SelectionStart + txt.Length;
             BeginUndoAction();
+            DeleteRange(SelectionStart, SelectionEnd - SelectionStart);
             InsertText(CurrentPosition, txt);
             CurrentPosition = ins;
             SelectionStart = CurrentPosition;

@@ -12,14 +12,14 @@ namespace Lua.Tests
         [Fact]
         public void AccessCheckBounds()
         {
-            Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0x100, "Peek");
+            Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0xFF, "Peek");
             Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0xF0, 0x10, "Peek");
 
             var missing = Assert.Throws<ScriptRuntimeException>(() => Checks.MemoryInterfaceAccessCheck(null, "ROM", 0, "Peek"));
             Assert.Equal("bad argument #1 to 'Peek' (Lua Exception: Exception occured in C# function Peek: Memory Domain [ROM] does not exist.)", missing.Message);
             var start = Assert.Throws<ScriptRuntimeException>(() => Checks.MemoryInterfaceAccessCheck(domain, "RAM", -1, 1, "Peek"));
             Assert.StartsWith("bad argument #2", start.Message);
-            Assert.Throws<ScriptRuntimeException>(() => Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0x101, "Peek"));
+            Assert.Throws<ScriptRuntimeException>(() => Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0x100, "Peek"));
             var end = Assert.Throws<ScriptRuntimeException>(() => Checks.MemoryInterfaceAccessCheck(domain, "RAM", 0xF0, 0x20, "Peek"));
             Assert.Contains("#3 to 'Peek' (Lua Exception: Exception occured in C# function Peek: Attempted to access of out-of-bounds address range 240-272 ( 0xF0 - 0x0110 ).", end.Message);
             Assert.Contains("Domain [RAM]'s max size is 256 ( 0x0100 )", end.Message);

@@ -45,6 +45,8 @@ namespace Lua.Tests
             Assert.Contains("Lua Exception: Exception occured in C# function PeekByte: Memory Domain [ROM] does not exist.", missing.Message);
             var outside = Assert.ThrowsAny<InterpreterException>(() => Plugin.Run("Emulator.PokeBytes('RAM', 250, {1, 2, 3, 4, 5, 6, 7})"));
             Assert.Contains("out-of-bounds address range 250-257", outside.Message);
+            var pastEnd = Assert.ThrowsAny<InterpreterException>(() => Plugin.Run("Emulator.PokeByte('RAM', 256, 1)"));
+            Assert.Contains("out-of-bounds address 256", pastEnd.Message);
         }
 
         [Fact]

@@ -72,6 +72,11 @@ namespace Lua.Tests
             editor.Type("function f()\nif x then\ny = 1\nelse\nz = 2\nend\nend\n");
             Assert.Equal("function f()\r\n  if x then\r\n    y = 1\r\n  else\r\n    z = 2\r\n  end\r\nend\r\n", editor.Text);
             Assert.Equal(editor.TextLength, editor.CurrentPosition);
+
+            // The caret stays after the word that moved: end right after an opener, else grown to elseif.
+            editor = new Editor { Text = "\r\nx" };
+            editor.Type("if a then\nz = 1\nelseif b then\nend;");
+            Assert.Equal("if a then\r\n  z = 1\r\nelseif b then\r\nend;\r\nx", editor.Text);
         }
 
         [Fact]
@@ -104,15 +109,16 @@ namespace Lua.Tests
             Assert.Equal(5, editor.CurrentPosition);
 
             editor.Text = "a\r\n  ";
-            editor.CurrentPosition = 5;
+            editor.CurrentPosition = 3;
             editor.InsertTemplateInto("if x then\r\n\tend");
             Assert.Equal("a\r\n  if x then\r\n    end", editor.Text);
+            Assert.Equal(editor.TextLength, editor.CurrentPosition);
 
             editor.Text = "  a\r\nb";
             editor.CurrentPosition = 3;
             editor.InsertInto("c");
             Assert.Equal("  a\r\n  c\r\nb", editor.Text);
-            Assert.Equal(4, editor.CurrentPosition);
+            Assert.Equal(8, editor.CurrentPosition);
         }
 
         [Fact]
