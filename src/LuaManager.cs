@@ -168,14 +168,14 @@ namespace Lua
             switch (side)
             {
                 case RTCSide.Server:
-                    LocalNetCoreRouter.Route("Lua_RTC", "Lua_CREATE_COROUTINE_STEPSTART", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.CREATE_COROUTINE_STEPSTART, code, true);
                     break;
                 case RTCSide.Client:
-                    LocalNetCoreRouter.Route("Lua_EMU", "Lua_CREATE_COROUTINE_STEPSTART", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.EMU_SIDE, Routing.Commands.CREATE_COROUTINE_STEPSTART, code, true);
                     break;
                 case RTCSide.Both:
-                    LocalNetCoreRouter.Route("Lua_RTC", "Lua_CREATE_COROUTINE_STEPSTART", code, true);
-                    LocalNetCoreRouter.Route("Lua_EMU", "Lua_CREATE_COROUTINE_STEPSTART", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.CREATE_COROUTINE_STEPSTART, code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.EMU_SIDE, Routing.Commands.CREATE_COROUTINE_STEPSTART, code, true);
                     break;
             }
         }
@@ -185,14 +185,14 @@ namespace Lua
             switch (side)
             {
                 case RTCSide.Server:
-                    LocalNetCoreRouter.Route("Lua_RTC", "Lua_CREATE_COROUTINE_STEPEND", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.CREATE_COROUTINE_STEPEND, code, true);
                     break;
                 case RTCSide.Client:
-                    LocalNetCoreRouter.Route("Lua_EMU", "Lua_CREATE_COROUTINE_STEPEND", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.EMU_SIDE, Routing.Commands.CREATE_COROUTINE_STEPEND, code, true);
                     break;
                 case RTCSide.Both:
-                    LocalNetCoreRouter.Route("Lua_RTC", "Lua_CREATE_COROUTINE_STEPEND", code, true);
-                    LocalNetCoreRouter.Route("Lua_EMU", "Lua_CREATE_COROUTINE_STEPEND", code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.CREATE_COROUTINE_STEPEND, code, true);
+                    LocalNetCoreRouter.Route(Routing.Endpoints.EMU_SIDE, Routing.Commands.CREATE_COROUTINE_STEPEND, code, true);
                     break;
             }
         }
@@ -218,7 +218,7 @@ namespace Lua
             }
             else
             {
-                LocalNetCoreRouter.Route("Lua_EMU", "Lua_EXECUTE", code, true);
+                LocalNetCoreRouter.Route(Routing.Endpoints.EMU_SIDE, Routing.Commands.EXECUTE, code, true);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Lua
             }
             else
             {
-                LocalNetCoreRouter.Route("Lua_RTC", "Lua_EXECUTE", code, true);
+                LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.EXECUTE, code, true);
             }
         }
     }

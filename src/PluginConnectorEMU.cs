@@ -9,7 +9,7 @@ namespace Lua
     {
         public PluginConnectorEMU()
         {
-            LocalNetCoreRouter.registerEndpoint<PluginConnectorEMU>(this, "Lua_EMU");
+            LocalNetCoreRouter.registerEndpoint<PluginConnectorEMU>(this, Routing.Endpoints.EMU_SIDE);
         }
 
         public object OnMessageReceived(object sender, NetCoreEventArgs e)
@@ -19,13 +19,13 @@ namespace Lua
             NetCoreAdvancedMessage incomingMessage = e.message as NetCoreAdvancedMessage;
             switch (incomingMessage.Type)
             {
-                case "Lua_CREATE_COROUTINE_STEPSTART":
+                case Routing.Commands.CREATE_COROUTINE_STEPSTART:
                     LuaManager.AddCoroutineStart(incomingMessage.objectValue as string);
                     break;
-                case "Lua_CREATE_COROUTINE_STEPEND":
+                case Routing.Commands.CREATE_COROUTINE_STEPEND:
                     LuaManager.AddCoroutineEnd(incomingMessage.objectValue as string);
                     break;
-                case "Lua_EXECUTE":
+                case Routing.Commands.EXECUTE:
                     LuaManager.Execute(incomingMessage.objectValue as string);
                     break;
             }

@@ -13,7 +13,7 @@ namespace Lua
     {
         public PluginConnectorRTC()
         {
-            LocalNetCoreRouter.registerEndpoint<PluginConnectorRTC>(this, "Lua_RTC");
+            LocalNetCoreRouter.registerEndpoint<PluginConnectorRTC>(this, Routing.Endpoints.RTC_SIDE);
         }
 
         public object OnMessageReceived(object sender, NetCoreEventArgs e)
@@ -21,16 +21,16 @@ namespace Lua
             NetCoreAdvancedMessage incomingMessage = e.message as NetCoreAdvancedMessage;
             switch (incomingMessage.Type)
             {
-                case "Lua_CREATE_COROUTINE_STEPSTART":
+                case Routing.Commands.CREATE_COROUTINE_STEPSTART:
                     LuaManager.AddCoroutineStart(incomingMessage.objectValue as string);
                     break;
-                case "Lua_CREATE_COROUTINE_STEPEND":
+                case Routing.Commands.CREATE_COROUTINE_STEPEND:
                     LuaManager.AddCoroutineEnd(incomingMessage.objectValue as string);
                     break;
-                case "Lua_EXECUTE":
+                case Routing.Commands.EXECUTE:
                     LuaManager.Execute(incomingMessage.objectValue as string);
                     break;
-                case "Lua_UPDATE_INTENSITY":
+                case Routing.Commands.UPDATE_INTENSITY:
                     // The control is changed through FormExecute so that the update runs on the
                     // form's thread, not on the thread that delivered the message.
                     SyncObjectSingleton.FormExecute(() =>

@@ -17,7 +17,7 @@ namespace Lua.Bindings
             RtcCore.Intensity = intensity;
             // The intensity is set before routing, so the receiver of Lua_UPDATE_INTENSITY reads
             // the new value.
-            LocalNetCoreRouter.Route("Lua_RTC", "Lua_UPDATE_INTENSITY", true);
+            LocalNetCoreRouter.Route(Routing.Endpoints.RTC_SIDE, Routing.Commands.UPDATE_INTENSITY, true);
         }
 
         [LunarBindFunction("RtcCore.GetIntensity", true)]
