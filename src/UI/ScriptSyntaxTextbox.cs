@@ -440,7 +440,7 @@ namespace Lua.UI
             }
             else if (string.IsNullOrWhiteSpace(list[ln]))
             {
-                list[ln] = list[ln] += dat;
+                list[ln] += dat;
                 LinesNew = list.ToArray();
                 CurrentPosition = LinesBase[ln].Position + list[ln].Length;
                 SelectionStart = CurrentPosition;
